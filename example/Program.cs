@@ -82,6 +82,7 @@ class Watch
                 if (State(b) != null) Note(b, o.name + " " + b.GetType().Name, State(b));
             }
             foreach (TextMeshProUGUI t in o.GetComponents<TextMeshProUGUI>()) Note(t, o.name + " text", t.text);
+            if (o.transform is RectTransform || o.GetComponent<TextMeshProUGUI>() != null) Note(o, o.name + " shown", o.activeSelf.ToString(), false);
             foreach (Image i in o.GetComponents<Image>())
             {
                 if (i.sprite != null) Note(i, o.name + " sprite", i.sprite.name);
@@ -104,11 +105,12 @@ class Watch
         }
     }
 
-    void Note(object owner, string what, string value)
+    void Note(object owner, string what, string value, bool first = true)
     {
-        if (last.TryGetValue((owner, what), out string before) && before == value) return;
+        bool seen = last.TryGetValue((owner, what), out string before);
+        if (seen && before == value) return;
         last[(owner, what)] = value;
-        EngineHost.Print($"{what}: {value}");
+        if (seen || first) EngineHost.Print($"{what}: {value}");
     }
 
     // The public state enum of a boss or a minion.
