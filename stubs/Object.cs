@@ -70,7 +70,7 @@ namespace UnityEngine
         {
             bool engine = from.GetType().Assembly == typeof(Object).Assembly;
             if (from is Behaviour b) ((Behaviour)to).enabled = b.enabled;
-            for (Type t = from.GetType(); t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
                 var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly;
                 if (engine) flags |= BindingFlags.NonPublic;
@@ -104,7 +104,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
 
         public bool CompareTag(string tag)
         {

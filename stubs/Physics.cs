@@ -122,7 +122,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const float gravity = -9.81f;
+        const float Gravity = -9.81f;
         const float Skin = 0.01f;
         internal static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
         internal static HashSet<(int, int)> contacts = new HashSet<(int, int)>();
@@ -156,7 +156,7 @@ namespace UnityEngine
             {
                 Rigidbody rb = o.GetComponent<Rigidbody>();
                 if (rb is null || rb.isKinematic) continue;
-                if (rb.useGravity) rb.linearVelocity.y += gravity * dt;
+                if (rb.useGravity) rb.linearVelocity.y += Gravity * dt;
                 if (rb.frozenY) rb.linearVelocity.y = 0;
                 rb.Move(rb.linearVelocity * dt);
             }

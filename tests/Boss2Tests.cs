@@ -80,6 +80,15 @@ public class Boss2Tests : SceneTest
         Assert.True(atShielded != null);
         Assert.True(atShielded.transform.position.z < -5f);
         Assert.Equal(3f, P2.currentHealth);
+
+        // A hit also slows the player it hurts.
+        Assert.True(RunUntil(() => Boss.currentState == State.RandomFire, 3));
+        Stick(0, -1, 0);
+        float health = P1.currentHealth;
+        Fire(P1.transform.position + new Vector3(0, 0, 1.5f), 180);
+        Assert.True(RunUntil(() => P1.currentHealth < health, 0.5f));
+        EngineHost.Frame();
+        Assert.InRange(-Velocity(P1).x, 0.1f, P1.moveSpeed - 0.1f);
     }
 
     [Fact]
