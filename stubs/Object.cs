@@ -227,6 +227,11 @@ namespace UnityEngine
             {
                 if (GetComponent(r.type) == null) AddComponent(r.type);
             }
+            return Attach(type);
+        }
+
+        Component Attach(Type type)
+        {
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
@@ -235,7 +240,7 @@ namespace UnityEngine
 
         Component GetComponent(Type type)
         {
-            return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
+            return components.FirstOrDefault(type.IsInstanceOfType);
         }
 
         public T GetComponent<T>()
@@ -274,10 +279,7 @@ namespace UnityEngine
             map[transform] = copy.transform;
             foreach (Component c in components.Skip(1))
             {
-                var cc = (Component)Activator.CreateInstance(c.GetType(), true);
-                cc.gameObject = copy;
-                copy.components.Add(cc);
-                map[c] = cc;
+                map[c] = copy.Attach(c.GetType());
             }
             foreach (Transform child in transform.children.ToList())
             {
