@@ -79,7 +79,8 @@ class Watch
         {
             foreach (MonoBehaviour b in o.GetComponents<MonoBehaviour>())
             {
-                if (State(b) != null) Note(b, o.name + " " + b.GetType().Name, State(b));
+                string state = State(b);
+                if (state != null) Note(b, o.name + " " + b.GetType().Name, state);
             }
             foreach (TextMeshProUGUI t in o.GetComponents<TextMeshProUGUI>()) Note(t, o.name + " text", t.text);
             if (o.transform is RectTransform || o.GetComponent<TextMeshProUGUI>() != null) Note(o, o.name + " shown", o.activeSelf.ToString(), false);
