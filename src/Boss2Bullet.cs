@@ -21,6 +21,7 @@ public class Boss2Bullet : MonoBehaviour
     // Variabel untuk melacak kecepatan terakhir sebelum pemantulan
     private Vector3 lastVelocity;
     private bool isReflected = false;
+    private float destroyTime;
 
     void Awake()
     {
@@ -43,11 +44,13 @@ public class Boss2Bullet : MonoBehaviour
         // Continuous detection keeps fast bullets from tunnelling through thin shields or walls.
         rb.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
         rb.linearVelocity = transform.forward * currentSpeed;
-        Destroy(gameObject, lifeTime);
+        destroyTime = Time.time + lifeTime;
     }
 
     void Update()
     {
+        if (Time.time >= destroyTime) Destroy(gameObject);
+
         // Selalu catat kecepatan aktif terakhir
         if (rb.linearVelocity.sqrMagnitude > 0.1f)
         {
@@ -125,6 +128,6 @@ public class Boss2Bullet : MonoBehaviour
 
         CancelInvoke();
         // Replaces the original lifetime, so each reflection restarts a 3 s countdown.
-        Destroy(gameObject, 3f); // Cukup terbang 3 detik ke depan sebelum auto hapus
+        destroyTime = Time.time + 3f; // Cukup terbang 3 detik ke depan sebelum auto hapus
     }
 }

@@ -258,6 +258,7 @@ public class Boss2Controller : MonoBehaviour
                     pMove.ApplyKnockback(forceDir * knockbackPower);
                     pMove.TakeDamage(jumpDamage, true);
                     hasHitPlayerInJump = true;
+                    break;
                 }
             }
         }
@@ -366,6 +367,12 @@ public class Boss2Controller : MonoBehaviour
         
         rb.isKinematic = false;
         bossCollider.enabled = true;
+        // Turning the collider off for the burrow dropped the ignore pairs set in Start.
+        foreach (GameObject p in GameObject.FindGameObjectsWithTag("Player"))
+        {
+            Collider pCol = p.GetComponent<Collider>();
+            if (pCol != null) Physics.IgnoreCollision(pCol, bossCollider, true);
+        }
         // State changes before the impulse so that ChangeState's resets happen first and don't
         // undo the launch.
         ChangeState(Boss2State.AttackUp);

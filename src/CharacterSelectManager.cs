@@ -81,7 +81,7 @@ public class CharacterSelectManager : MonoBehaviour
             if (move.x > 0.5f) TryMove(id, 1);
             else if (move.x < -0.5f) TryMove(id, -1);
 
-            lastMove[id] = Time.time;
+            if (Mathf.Abs(move.x) > 0.5f) lastMove[id] = Time.time;
         }
 
         // ---------------- INPUT KONFIRMASI (USING GAMEPAD) ----------------

@@ -53,7 +53,19 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
+        bool isEnabled = true;
+
+        // As in Unity, turning a collider off forgets every IgnoreCollision pair it was part of.
+        public bool enabled
+        {
+            get => isEnabled;
+            set
+            {
+                if (!value) Physics.ignored.RemoveWhere(k => k.Item1 == id || k.Item2 == id);
+                isEnabled = value;
+            }
+        }
+
         public bool isTrigger;
         public Vector3 center;
 

@@ -48,6 +48,12 @@ public class Boss2Tests : SceneTest
         Assert.True(RunUntil(() => Boss.currentState == State.Recovery, 12));
         Assert.True(RunUntil(() => Boss.currentState == State.RandomFire, 5));
         Assert.Equal(start, Boss.transform.position);
+
+        // After the burrow the boss body still passes through players without pushing them.
+        Vector3 inside = start + new Vector3(0.3f, 0, 0);
+        P1.transform.position = inside;
+        EngineHost.Frame();
+        Assert.Equal(inside.x, P1.transform.position.x, 2);
     }
 
     GameObject Fire(Vector3 position, float yaw)
