@@ -60,7 +60,7 @@ public class Boss2Controller : MonoBehaviour
     private Transform currentTargetPlayer;
     private float fireTimer;
     private float stateTimer;
-    private Vector3 originalYPos;
+    private Vector3 startPosition;
     private Vector3 playerLastPos;
     private float playerIdleTimer;
     private bool hasHitPlayerInJump;
@@ -94,9 +94,8 @@ public class Boss2Controller : MonoBehaviour
             }
         }
 
-        // Despite the name this stores the full start position; Recovery moves back to it exactly,
-        // X and Z included.
-        originalYPos = transform.position;
+        // Recovery moves back to this exact point, X and Z included.
+        startPosition = transform.position;
         SetAllPlayersMobility(false);
 
         // Paksa untuk pertama kali masuk ke Intro
@@ -133,7 +132,7 @@ public class Boss2Controller : MonoBehaviour
                 CheckJumpAttackHit();
                 // Recovery starts only once the boss is falling and within 1 unit above its
                 // starting height.
-                if (rb.linearVelocity.y < 0 && transform.position.y <= originalYPos.y + 1.0f)
+                if (rb.linearVelocity.y < 0 && transform.position.y <= startPosition.y + 1.0f)
                 {
                     ChangeState(Boss2State.Recovery);
                 }
@@ -228,7 +227,7 @@ public class Boss2Controller : MonoBehaviour
             Vector3 indPos = burrowIndicator.transform.position;
             // Pinned just above the starting height so the marker sits on the ground while the
             // boss itself is underground.
-            indPos.y = originalYPos.y + 0.05f; 
+            indPos.y = startPosition.y + 0.05f; 
             indPos.x = transform.position.x;
             indPos.z = transform.position.z;
             burrowIndicator.transform.position = indPos;
@@ -315,14 +314,14 @@ public class Boss2Controller : MonoBehaviour
 
     private void HandleSharkMode()
     {
-        float targetYPos = originalYPos.y - undergroundDepth;
+        float targetYPos = startPosition.y - undergroundDepth;
         Vector3 pos = transform.position;
         pos.y = Mathf.MoveTowards(pos.y, targetYPos, descendSpeed * Time.deltaTime);
         transform.position = pos;
 
         // The chase starts only after sinking more than 1 unit, so the boss first drops in place
         // before moving.
-        if (transform.position.y < (originalYPos.y - 1.0f) && currentTargetPlayer != null)
+        if (transform.position.y < (startPosition.y - 1.0f) && currentTargetPlayer != null)
         {
             Vector3 chaseTarget = currentTargetPlayer.position;
             chaseTarget.y = transform.position.y; 
@@ -362,7 +361,7 @@ public class Boss2Controller : MonoBehaviour
         Vector3 resetPos = transform.position;
         // Resets to 2 units below the start height so every jump launches from the same depth
         // regardless of how far the descent got.
-        resetPos.y = originalYPos.y - 2f; 
+        resetPos.y = startPosition.y - 2f; 
         transform.position = resetPos;
         
         rb.isKinematic = false;
@@ -385,11 +384,11 @@ public class Boss2Controller : MonoBehaviour
         float step = returnSpeed * Time.deltaTime;
         // Kinematic is off here, so gravity and this MoveTowards both act; the snap below finishes
         // the return.
-        transform.position = Vector3.MoveTowards(transform.position, originalYPos, step);
+        transform.position = Vector3.MoveTowards(transform.position, startPosition, step);
 
-        if (Vector3.Distance(transform.position, originalYPos) < 0.1f)
+        if (Vector3.Distance(transform.position, startPosition) < 0.1f)
         {
-            transform.position = originalYPos;
+            transform.position = startPosition;
             // Kembali normal ke Random Fire
             ChangeState(Boss2State.RandomFire);
         }

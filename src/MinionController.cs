@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Orbits the boss in a formation set by BossController, switching between rockets, laser and
+/// Orbits the boss in a formation set by Boss3Controller, switching between rockets, laser and
 /// kamikaze through public calls from the boss.
 /// </summary>
 public class MinionController : MonoBehaviour
