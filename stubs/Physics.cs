@@ -70,7 +70,7 @@ namespace UnityEngine
         public Vector3 center;
 
         internal Vector3 worldCenter => transform.position + transform.rotation * center;
-        internal virtual Shape shape => new Shape { c = worldCenter };
+        internal virtual Shape shape => new Shape { center = worldCenter };
 
         internal Rigidbody attachedRigidbody
         {
@@ -89,26 +89,26 @@ namespace UnityEngine
     public class BoxCollider : Collider
     {
         public Vector3 size = new Vector3(1, 1, 1);
-        internal override Shape shape => new Shape { c = worldCenter, e = size / 2f };
+        internal override Shape shape => new Shape { center = worldCenter, extents = size / 2f };
     }
 
     public class SphereCollider : Collider
     {
         public float radius = 0.5f;
-        internal override Shape shape => new Shape { c = worldCenter, r = radius, sphere = true, e = new Vector3(radius, radius, radius) };
+        internal override Shape shape => new Shape { center = worldCenter, radius = radius, sphere = true, extents = new Vector3(radius, radius, radius) };
     }
 
     // The ground: a flat plane at the collider's height, facing up.
     public class MeshCollider : Collider
     {
-        internal override Shape shape => new Shape { c = worldCenter, plane = true };
+        internal override Shape shape => new Shape { center = worldCenter, plane = true };
     }
 
     internal struct Shape
     {
-        public Vector3 c;
-        public Vector3 e;
-        public float r;
+        public Vector3 center;
+        public Vector3 extents;
+        public float radius;
         public bool sphere;
         public bool plane;
     }
@@ -152,7 +152,7 @@ namespace UnityEngine
 
         public static Collider[] OverlapSphere(Vector3 position, float radius)
         {
-            var probe = new Shape { c = position, r = radius, sphere = true, e = new Vector3(radius, radius, radius) };
+            var probe = new Shape { center = position, radius = radius, sphere = true, extents = new Vector3(radius, radius, radius) };
             return Colliders().Where(c => Touch(probe, c.shape, out _, out _)).ToArray();
         }
 
@@ -241,16 +241,16 @@ namespace UnityEngine
             if (b.plane || a.plane)
             {
                 Shape body = b.plane ? a : b;
-                float level = (b.plane ? b : a).c.y;
-                depth = level - (body.c.y - body.e.y);
+                float level = (b.plane ? b : a).center.y;
+                depth = level - (body.center.y - body.extents.y);
                 if (!b.plane) n = -n;
-                return body.c.y >= level && depth >= -Skin;
+                return body.center.y >= level && depth >= -Skin;
             }
-            Vector3 d = a.c - b.c;
+            Vector3 d = a.center - b.center;
             if (a.sphere && b.sphere)
             {
                 float dist = d.magnitude;
-                depth = a.r + b.r - dist;
+                depth = a.radius + b.radius - dist;
                 if (dist > 0) n = d / dist;
                 return depth >= -Skin;
             }
@@ -259,15 +259,15 @@ namespace UnityEngine
                 Shape s = a.sphere ? a : b;
                 Shape box = a.sphere ? b : a;
                 var closest = new Vector3(
-                    Mathf.Clamp(s.c.x, box.c.x - box.e.x, box.c.x + box.e.x),
-                    Mathf.Clamp(s.c.y, box.c.y - box.e.y, box.c.y + box.e.y),
-                    Mathf.Clamp(s.c.z, box.c.z - box.e.z, box.c.z + box.e.z));
-                Vector3 out_ = s.c - closest;
-                float dist = out_.magnitude;
+                    Mathf.Clamp(s.center.x, box.center.x - box.extents.x, box.center.x + box.extents.x),
+                    Mathf.Clamp(s.center.y, box.center.y - box.extents.y, box.center.y + box.extents.y),
+                    Mathf.Clamp(s.center.z, box.center.z - box.extents.z, box.center.z + box.extents.z));
+                Vector3 offset = s.center - closest;
+                float dist = offset.magnitude;
                 if (dist > 0)
                 {
-                    depth = s.r - dist;
-                    n = a.sphere ? out_ / dist : -out_ / dist;
+                    depth = s.radius - dist;
+                    n = a.sphere ? offset / dist : -offset / dist;
                     return depth >= -Skin;
                 }
             }
@@ -276,7 +276,7 @@ namespace UnityEngine
             for (int axis = 0; axis < 3; axis++)
             {
                 float da = axis == 0 ? d.x : axis == 1 ? d.y : d.z;
-                float ea = axis == 0 ? a.e.x + b.e.x : axis == 1 ? a.e.y + b.e.y : a.e.z + b.e.z;
+                float ea = axis == 0 ? a.extents.x + b.extents.x : axis == 1 ? a.extents.y + b.extents.y : a.extents.z + b.extents.z;
                 float overlap = ea - Math.Abs(da);
                 if (overlap < -Skin) return false;
                 if (overlap < best)
